@@ -1,0 +1,207 @@
+// Stand-in of the application server behind IKSoSalpeWCF, run with Mono: `mono KSoSalpeWCF.exe PORT`.
+// It hosts the contract at net.tcp://127.0.0.1:PORT/IKSoSalpeWCF, one instance per session, prints a line
+// per call, and computes each answer from what it was sent: sign-in by user, providers kept in memory.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.Serialization;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
+using System.Threading;
+using System.Xml;
+using KSoSalpeBD.ServiceReference;
+
+namespace KSoSalpeWCF
+{
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
+    public class Servidor : IKSoSalpeWCF
+    {
+        static readonly Dictionary<string, List<object>> proveedores = new Dictionary<string, List<object>>();
+        string usuario;
+        object empresa;
+
+        static string Texto(object valor)
+        {
+            object[] arreglo = valor as object[];
+            return arreglo == null ? "" + valor : "{" + string.Join(", ", arreglo.Select(Texto)) + "}";
+        }
+
+        void Llamada(string operacion, params object[] datos)
+        {
+            Console.WriteLine(operacion + " " + Texto(datos));
+            if (usuario == null) { throw new FaultException("Sesión no iniciada"); }
+        }
+
+        static List<object> Filas(string nombre)
+        {
+            List<object> filas;
+            if (!proveedores.TryGetValue(nombre, out filas)) { throw new FaultException("Proveedor " + nombre + " no existe"); }
+            return filas;
+        }
+
+        public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
+        {
+            Console.WriteLine("ProgramLogin " + Texto(pDataIN));
+            string user = "" + pDataIN[0];
+            pDataOUT = new object[0];
+            pStError = "Falta el usuario";
+            if (user == "") { return 1; }
+            usuario = user;
+            pDataOUT = new object[] { user };
+            pStError = "";
+            return 0;
+        }
+
+        public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+        {
+            Llamada("AS_ApplyUpdates", ProviderName, Delta, MaxErrors);
+            lock (proveedores)
+            {
+                if (!proveedores.ContainsKey(ProviderName)) { proveedores[ProviderName] = new List<object>(); }
+                proveedores[ProviderName].AddRange((object[])Delta);
+            }
+            ErrorCount = 0;
+            return null;
+        }
+
+        public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object[] Params, ref object OwnerData)
+        {
+            Llamada("AS_GetRecords", ProviderName, Count, Options, CommandText, Params);
+            lock (proveedores)
+            {
+                object[] filas = Filas(ProviderName).Take(Count < 0 ? int.MaxValue : Count).ToArray();
+                RecsOut = filas.Length;
+                return filas;
+            }
+        }
+
+        public object AS_DataRequest(string ProviderName, object[] Data)
+        {
+            Llamada("AS_DataRequest", ProviderName, Data);
+            return Data;
+        }
+
+        public object AS_GetProviderNames()
+        {
+            Llamada("AS_GetProviderNames");
+            lock (proveedores) { return string.Join(",", proveedores.Keys); }
+        }
+
+        public object AS_GetParams(string ProviderName, ref object OwnerData)
+        {
+            Llamada("AS_GetParams", ProviderName);
+            lock (proveedores) { return Filas(ProviderName).Count; }
+        }
+
+        public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
+        {
+            Llamada("AS_RowRequest", ProviderName, Row, RequestType);
+            return Row;
+        }
+
+        public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
+        {
+            Llamada("AS_Execute", ProviderName, CommandText, Params);
+            Params = CommandText;
+        }
+
+        public int Generic(object[] pDataIN, out object[] pDataOUT)
+        {
+            Llamada("Generic", pDataIN);
+            pDataOUT = pDataIN;
+            return pDataIN.Length;
+        }
+
+        public DateTime BuscarFechaServidor()
+        {
+            Llamada("BuscarFechaServidor");
+            return DateTime.Now;
+        }
+
+        public void ActualizarSalidas(string pStCodProg)
+        {
+            Llamada("ActualizarSalidas", pStCodProg);
+        }
+
+        public void BuscarPathProgramaArreglo(object[] pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object[] pDataOUT)
+        {
+            Llamada("BuscarPathProgramaArreglo", pArrPrograma, pStParams, pStTipUsua, pStCodUsua);
+            pDataOUT = pArrPrograma.Select(programa => (object)(empresa + "/" + programa + ".exe")).ToArray();
+        }
+
+        public int GenerarRMT(object[] pDataIN)
+        {
+            Llamada("GenerarRMT", pDataIN);
+            return pDataIN.Length;
+        }
+
+        public void AsignaEmpresa(object[] pDataIN)
+        {
+            Llamada("AsignaEmpresa", pDataIN);
+            empresa = pDataIN[0];
+        }
+
+        public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
+        {
+            Llamada("EjecutarSQL", pDataIN);
+            pDataOUT = pDataIN;
+            pStError = "";
+            return 0;
+        }
+    }
+
+    // Mono ignores [ServiceKnownType] on synchronous operations: every serializer gets object[] as a known type.
+    class ConObjetos : DataContractSerializerOperationBehavior
+    {
+        public ConObjetos(OperationDescription operacion) : base(operacion) { }
+
+        public override XmlObjectSerializer CreateSerializer(Type type, string name, string ns, IList<Type> knownTypes)
+        {
+            return new DataContractSerializer(type, name, ns, knownTypes.Concat(new[] { typeof(object[]) }));
+        }
+    }
+
+    // Mono's fault replies carry no RelatesTo, so the client never matches them: copy the request's MessageId.
+    class Relacion : IEndpointBehavior, IDispatchMessageInspector
+    {
+        public object AfterReceiveRequest(ref Message request, IClientChannel channel, InstanceContext instanceContext)
+        {
+            return request.Headers.MessageId;
+        }
+
+        public void BeforeSendReply(ref Message reply, object correlationState)
+        {
+            if (reply.Headers.RelatesTo == null) { reply.Headers.RelatesTo = (UniqueId)correlationState; }
+        }
+
+        public void ApplyDispatchBehavior(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher)
+        {
+            endpointDispatcher.DispatchRuntime.MessageInspectors.Add(this);
+        }
+
+        public void AddBindingParameters(ServiceEndpoint endpoint, BindingParameterCollection bindingParameters) { }
+        public void ApplyClientBehavior(ServiceEndpoint endpoint, ClientRuntime clientRuntime) { }
+        public void Validate(ServiceEndpoint endpoint) { }
+    }
+
+    static class Program
+    {
+        static void Main(string[] args)
+        {
+            string direccion = "net.tcp://127.0.0.1:" + args[0] + "/IKSoSalpeWCF";
+            ServiceHost host = new ServiceHost(typeof(Servidor));
+            ServiceEndpoint endpoint = host.AddServiceEndpoint(typeof(IKSoSalpeWCF), new NetTcpBinding(SecurityMode.None), direccion);
+            foreach (OperationDescription operacion in endpoint.Contract.Operations)
+            {
+                operacion.Behaviors.Remove<DataContractSerializerOperationBehavior>();
+                operacion.Behaviors.Add(new ConObjetos(operacion));
+            }
+            endpoint.Behaviors.Add(new Relacion());
+            host.Open();
+            Console.WriteLine("Escuchando en " + direccion);
+            Thread.Sleep(Timeout.Infinite);
+        }
+    }
+}
