@@ -1,6 +1,6 @@
-// Stand-in of the application server behind IKSoSalpeWCF, run with Mono: `mono KSoSalpeWCF.exe PORT`.
-// It hosts the contract at net.tcp://127.0.0.1:PORT/IKSoSalpeWCF, one instance per session, prints a line
-// per call, and computes each answer from what it was sent: sign-in by user, providers kept in memory.
+// Sustituto del servidor de aplicaciones IKSoSalpeWCF, se corre con Mono: `mono KSoSalpeWCF.exe PUERTO`.
+// Publica el contrato en net.tcp://127.0.0.1:PUERTO/IKSoSalpeWCF, una instancia por sesión, imprime una línea
+// por llamada y calcula cada respuesta de lo recibido: ingreso por usuario, proveedores guardados en memoria.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -152,7 +152,7 @@ namespace KSoSalpeWCF
         }
     }
 
-    // Mono ignores [ServiceKnownType] on synchronous operations: every serializer gets object[] as a known type.
+    // Mono ignora [ServiceKnownType] en operaciones sincrónicas: cada serializador recibe object[] como tipo conocido.
     class ConObjetos : DataContractSerializerOperationBehavior
     {
         public ConObjetos(OperationDescription operacion) : base(operacion) { }
@@ -163,7 +163,7 @@ namespace KSoSalpeWCF
         }
     }
 
-    // Mono's fault replies carry no RelatesTo, so the client never matches them: copy the request's MessageId.
+    // Las respuestas de error de Mono no traen RelatesTo y el cliente no las reconoce: se copia el MessageId de la petición.
     class Relacion : IEndpointBehavior, IDispatchMessageInspector
     {
         public object AfterReceiveRequest(ref Message request, IClientChannel channel, InstanceContext instanceContext)

@@ -1,5 +1,5 @@
-// Stand-in for the IAppServer interface of the MIDAS type library (outside code):
-// the seven AS_ members as KSoSalpe implements them, nothing else.
+// Sustituto de la interfaz IAppServer de la biblioteca de tipos MIDAS (código externo):
+// los siete miembros AS_ tal como KSoSalpe los implementa, nada más.
 namespace Midas
 {
     public interface IAppServer

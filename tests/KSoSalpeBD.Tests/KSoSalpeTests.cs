@@ -4,7 +4,7 @@ using Xunit;
 
 namespace KSoSalpeBD.Tests
 {
-    // Each test drives KSoSalpe as the client program does, against its own stand-in server.
+    // Cada prueba usa KSoSalpe como el programa cliente, contra su propio servidor sustituto.
     public class KSoSalpeTests : IDisposable
     {
         private readonly Servidor servidor = new Servidor();

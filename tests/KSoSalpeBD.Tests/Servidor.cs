@@ -7,7 +7,7 @@ using System.Threading;
 
 namespace KSoSalpeBD.Tests
 {
-    // Starts the stand-in application server (stubs/KSoSalpeWCF) with mono on a loopback port and ends it.
+    // Inicia con mono el servidor sustituto (stubs/KSoSalpeWCF) en un puerto local y lo termina.
     public class Servidor : IDisposable
     {
         public readonly string Puerto;
@@ -28,9 +28,9 @@ namespace KSoSalpeBD.Tests
             string exe = Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/KSoSalpeWCF/bin", configuracion, "net48/KSoSalpeWCF.exe");
             proceso = Process.Start(new ProcessStartInfo("mono", exe + " " + Puerto) { RedirectStandardOutput = true });
             ManualResetEventSlim escuchando = new ManualResetEventSlim();
-            proceso.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.StartsWith("Escuchando")) escuchando.Set(); };
+            proceso.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.StartsWith("Escuchando")) { escuchando.Set(); } };
             proceso.BeginOutputReadLine();
-            if (!escuchando.Wait(TimeSpan.FromSeconds(20))) throw new TimeoutException("el servidor no escucha");
+            if (!escuchando.Wait(TimeSpan.FromSeconds(20))) { throw new TimeoutException("el servidor no escucha"); }
         }
 
         public void Dispose()
