@@ -1,10 +1,15 @@
-// Sustituto del servidor de aplicaciones IKSoSalpeWCF, se corre con Mono: `mono KSoSalpeWCF.exe PUERTO`.
-// Publica el contrato en net.tcp://127.0.0.1:PUERTO/IKSoSalpeWCF, una instancia por sesión, imprime una línea
+// Sustituto del servidor de aplicaciones IKSoSalpeWCF, se corre con Mono: `mono KSoSalpeWCF.exe PUERTO CERTIFICADO.pfx`.
+// Publica el contrato en net.tcp://localhost:PUERTO/IKSoSalpeWCF con TLS, una instancia por sesión, imprime una línea
 // por llamada y calcula cada respuesta de lo recibido: ingreso por usuario, proveedores guardados en memoria.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
 using System.Runtime.Serialization;
+using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
@@ -188,11 +193,50 @@ namespace KSoSalpeWCF
 
     static class Program
     {
+        // Mono no implementa el ascenso a TLS de net.tcp: Main lo atiende en PUERTO con el certificado y Atender pasa
+        // el preámbulo y luego lo descifrado al servicio, que escucha sin TLS en otro puerto local.
+        static void Atender(TcpClient cliente, int interno, X509Certificate2 certificado)
+        {
+            NetworkStream red = cliente.GetStream();
+            BinaryReader lector = new BinaryReader(red);
+            MemoryStream preambulo = new MemoryStream();
+            BinaryWriter copia = new BinaryWriter(preambulo);
+            for (int tipo = red.ReadByte(); tipo != 9; tipo = red.ReadByte())
+            {
+                // versión 0, modo 1, vía 2 y codificación 3; sin pedido de TLS (9) se corta
+                if (tipo < 0 || tipo > 3) { cliente.Close(); return; }
+                copia.Write((byte)tipo);
+                if (tipo == 0) { copia.Write(lector.ReadBytes(2)); }
+                else if (tipo == 2) { copia.Write(lector.ReadString()); }
+                else { copia.Write(lector.ReadByte()); }
+            }
+            lector.ReadString();
+            red.WriteByte(10);
+            SslStream seguro = new SslStream(red);
+            seguro.AuthenticateAsServer(certificado);
+            NetworkStream servicio = new TcpClient("127.0.0.1", interno).GetStream();
+            servicio.Write(preambulo.ToArray(), 0, (int)preambulo.Length);
+            new Thread(() => Copiar(servicio, seguro)).Start();
+            Copiar(seguro, servicio);
+        }
+
+        // copia hasta que un lado cierra, y cierra el otro
+        static void Copiar(Stream origen, Stream destino)
+        {
+            try { origen.CopyTo(destino); } catch (Exception) { }
+            destino.Close();
+        }
+
         static void Main(string[] args)
         {
-            string direccion = "net.tcp://127.0.0.1:" + args[0] + "/IKSoSalpeWCF";
+            string direccion = "net.tcp://localhost:" + args[0] + "/IKSoSalpeWCF";
+            X509Certificate2 certificado = new X509Certificate2(args[1], "");
+            TcpListener libre = new TcpListener(IPAddress.Loopback, 0);
+            libre.Start();
+            int interno = ((IPEndPoint)libre.LocalEndpoint).Port;
+            libre.Stop();
             ServiceHost host = new ServiceHost(typeof(Servidor));
-            ServiceEndpoint endpoint = host.AddServiceEndpoint(typeof(IKSoSalpeWCF), new NetTcpBinding(SecurityMode.None), direccion);
+            ServiceEndpoint endpoint = host.AddServiceEndpoint(typeof(IKSoSalpeWCF), new NetTcpBinding(SecurityMode.None), direccion, new Uri("net.tcp://127.0.0.1:" + interno + "/IKSoSalpeWCF"));
             foreach (OperationDescription operacion in endpoint.Contract.Operations)
             {
                 operacion.Behaviors.Remove<DataContractSerializerOperationBehavior>();
@@ -200,8 +244,18 @@ namespace KSoSalpeWCF
             }
             endpoint.Behaviors.Add(new Relacion());
             host.Open();
+            TcpListener publico = new TcpListener(IPAddress.Loopback, int.Parse(args[0]));
+            publico.Start();
             Console.WriteLine("Escuchando en " + direccion);
-            Thread.Sleep(Timeout.Infinite);
+            while (true)
+            {
+                TcpClient cliente = publico.AcceptTcpClient();
+                new Thread(() =>
+                {
+                    try { Atender(cliente, interno, certificado); }
+                    catch (Exception e) { Console.WriteLine("Conexión cortada: " + e.Message); cliente.Close(); }
+                }).Start();
+            }
         }
     }
 }

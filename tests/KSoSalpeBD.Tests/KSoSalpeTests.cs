@@ -13,7 +13,7 @@ namespace KSoSalpeBD.Tests
 
         public KSoSalpeTests()
         {
-            bd.Set_Appserver("127.0.0.1", servidor.Puerto);
+            bd.Set_Appserver("localhost", servidor.Puerto);
         }
 
         public void Dispose()

@@ -7,7 +7,8 @@ using System.Threading;
 
 namespace KSoSalpeBD.Tests
 {
-    // Inicia con mono el servidor sustituto (stubs/KSoSalpeWCF) en un puerto local y lo termina.
+    // Inicia con mono el servidor sustituto (stubs/KSoSalpeWCF) en un puerto local, con el certificado que deja
+    // stubs/KSoSalpeWCF/certificado.sh, y lo termina.
     public class Servidor : IDisposable
     {
         public readonly string Puerto;
@@ -25,8 +26,9 @@ namespace KSoSalpeBD.Tests
         public void Iniciar()
         {
             string configuracion = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
-            string exe = Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/KSoSalpeWCF/bin", configuracion, "net48/KSoSalpeWCF.exe");
-            proceso = Process.Start(new ProcessStartInfo("mono", exe + " " + Puerto) { RedirectStandardOutput = true });
+            string carpeta = Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/KSoSalpeWCF");
+            string exe = Path.Combine(carpeta, "bin", configuracion, "net48/KSoSalpeWCF.exe");
+            proceso = Process.Start(new ProcessStartInfo("mono", exe + " " + Puerto + " " + Path.Combine(carpeta, "localhost.pfx")) { RedirectStandardOutput = true });
             ManualResetEventSlim escuchando = new ManualResetEventSlim();
             proceso.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.StartsWith("Escuchando")) { escuchando.Set(); } };
             proceso.BeginOutputReadLine();
