@@ -119,19 +119,19 @@ namespace KSoSalpeBD
         }
         public Object AS_DataRequest(string ProviderName, Object Data)
         {
-            object[] objeto_valor;
+            object[] datosEntrada;
             if (!(Data is DBNull))
             {
-                objeto_valor = (object[])Data;
+                datosEntrada = (object[])Data;
             }
             else
             {
-                objeto_valor = new object[1];
-                objeto_valor[0] = "";
+                datosEntrada = new object[1];
+                datosEntrada[0] = "";
             }
             try
             {
-                return com.AS_DataRequest(ProviderName, objeto_valor);
+                return com.AS_DataRequest(ProviderName, datosEntrada);
             }
             catch (FaultException e)
             {
@@ -140,7 +140,7 @@ namespace KSoSalpeBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                return com.AS_DataRequest(ProviderName, objeto_valor);
+                return com.AS_DataRequest(ProviderName, datosEntrada);
             }
             catch (TimeoutException e)
             {
@@ -284,20 +284,20 @@ namespace KSoSalpeBD
 
         public Int32 Generic(Object pDataIN, out Object pDataOUT)
         {
-            Object[] array0;
+            Object[] datosEntrada;
             if (pDataIN is DBNull)
             {
-                array0 = new Object[1];
-                array0[0] = "";
+                datosEntrada = new Object[1];
+                datosEntrada[0] = "";
             }
             else
             {
-                array0 = (Object[])pDataIN;
+                datosEntrada = (Object[])pDataIN;
             }
             try
             {
                 Object[] datosSalida;
-                Int32 resultado = com.Generic(array0, out datosSalida);
+                Int32 resultado = com.Generic(datosEntrada, out datosSalida);
                 pDataOUT = datosSalida;
                 return resultado;
             }
@@ -403,8 +403,7 @@ namespace KSoSalpeBD
             try
             {
                 Object[] datosEntrada = (Object[])pDataIN;
-                Int32 retorno = com.GenerarRMT(datosEntrada);
-                return retorno;
+                return com.GenerarRMT(datosEntrada);
             }
             catch (FaultException e)
             {
@@ -455,9 +454,9 @@ namespace KSoSalpeBD
         {
             try
             {
-                Object[] p_data_in = (Object[])pDataIN;
+                Object[] datosEntrada = (Object[])pDataIN;
                 Object[] datosSalida;
-                Int32 resultado = com.EjecutarSQL(p_data_in, out datosSalida, out pStError);
+                Int32 resultado = com.EjecutarSQL(datosEntrada, out datosSalida, out pStError);
                 pDataOUT = datosSalida;
                 return resultado;
             }
